@@ -1546,7 +1546,7 @@ namespace EasyEstimation
 		{
 			string PreDistFile;
 			PreDistFile = EAPDistBox.Text;
-			if (MethodBox.Text == "PV")
+			if (MethodBox.Text == "Plausible Value")
 			{
 				PreDistFile = "NDIST.dat";
 			}
