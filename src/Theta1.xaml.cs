@@ -462,6 +462,7 @@ namespace EasyEstimation
 							{
 								MessageBox.Show(this, "IDの桁数読み込み失敗!");
 							}
+							CalcOK = false;
 							return;
 						}
 					}

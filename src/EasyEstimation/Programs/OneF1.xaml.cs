@@ -401,6 +401,7 @@ namespace EasyEstimation
                             {
                                 if (intLang == 0) MessageBox.Show(this, "Fail to read ID column !");
                                 else MessageBox.Show(this, "IDの桁数読み込み失敗!");
+                                CalcOK = false;
                                 return;
                             }
                         }
