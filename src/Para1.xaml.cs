@@ -2378,11 +2378,6 @@ namespace EasyEstimation
                     {
                         if (intUseItem[item] != 0)
                         {
-                            for (int k = 0; k < dblParaA[item].Length; k++)
-                            {
-                                dblParaA[item][k] = dblParaA[item][k] * sd;
-                                dblParaASE[item][k] = dblParaASE[item][k] * sd;
-                            }
                             for (int k = 0; k < dblParaG[item].Length; k++)
                             {
                                 if (strModel == "NRM")
@@ -2393,10 +2388,15 @@ namespace EasyEstimation
                                 else
                                 {
                                     dblParaG[item][k] = dblParaG[item][k] + dblParaA[item][0] * mean;
-                                    dblParaB[item][k] = dblParaB[item][k] / sd - mean;
+                                    dblParaB[item][k] = (dblParaB[item][k] - mean) / sd;
                                     dblParaGSE[item][k] = dblParaGSE[item][k] / sd;
                                     dblParaBSE[item][k] = dblParaBSE[item][k] / sd;
                                 }
+                            }
+                            for (int k = 0; k < dblParaA[item].Length; k++)
+                            {
+                                dblParaA[item][k] = dblParaA[item][k] * sd;
+                                dblParaASE[item][k] = dblParaASE[item][k] * sd;
                             }
                         }
                     }
