@@ -758,7 +758,11 @@ namespace EasyEstimation
                             {
                                 I = I + 1;
                             }
-                            for (int c = 0; c < f1.dblParaB[j].Length + 1; c++)
+                            if (f1.strModel[j] == "1PL" || f1.strModel[j] == "2PL" || f1.strModel[j] == "3PL")
+                            {
+                                I = I + dblP_jc3PL(theta, j);
+                            }
+                            else for (int c = 0; c < f1.dblParaB[j].Length + 1; c++)
                             {
                                 double Info = 0.0;
                                 double resultP = 0.0;
