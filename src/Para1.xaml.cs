@@ -834,9 +834,6 @@ namespace EasyEstimation
                 strLog += "[Log]";
                 strLog += "\r\nData File = " + DataFileBox.Text;
                 strLog += "\r\nPrior distribution file = " + PreDistBox.Text;
-                strLog += "\r\nNumber of quadrature points = " + intQuadNum.ToString();
-                strLog += "\r\n";
-                strLog += "\r\n";
                 booFixAll = false;
                 for (int item = 0; item < intAllItemNum; item++)
                 {
@@ -863,6 +860,9 @@ namespace EasyEstimation
                 StatusBox.Text += "\r\n";
                 DoEvents();
                 ReadPreDist();
+                strLog += "\r\nNumber of quadrature points = " + intQuadNum.ToString();
+                strLog += "\r\n";
+                strLog += "\r\n";
                 DoEvents();
                 if (intLang == 0)
                 {
