@@ -531,19 +531,27 @@ namespace EasyEstimation
             ifm3.ShowDialog();
             this.Visibility = System.Windows.Visibility.Visible;
 
-            for (int i = 0; i < f1.intAllItemNum; i++)
+            try
             {
-                if (f1.intUseItem[i] != 0)
+                for (int i = 0; i < f1.intAllItemNum; i++)
                 {
-                    OutFileName = OutFileName + f1.strItemID[i].Trim() + ".csv";
-                    OutICC_File(i);
-                    string strtmp = OutFileName;
-                    int s_ch = strtmp.LastIndexOf("\\");
-                    int ss = strtmp.Length - s_ch;
-                    OutFileName = strtmp.Remove(s_ch + 1, ss - 1);
+                    if (f1.intUseItem[i] != 0)
+                    {
+                        OutFileName = OutFileName + f1.strItemID[i].Trim() + ".csv";
+                        OutICC_File(i);
+                        string strtmp = OutFileName;
+                        int s_ch = strtmp.LastIndexOf("\\");
+                        int ss = strtmp.Length - s_ch;
+                        OutFileName = strtmp.Remove(s_ch + 1, ss - 1);
+                    }
                 }
+                FinishtextBlock.Visibility = System.Windows.Visibility.Visible;
             }
-            FinishtextBlock.Visibility = System.Windows.Visibility.Visible;
+            catch
+            {
+                OutFileName = OutFileName.Remove(OutFileName.LastIndexOf("\\") + 1);
+                MessageBox.Show(this, "Error !");
+            }
         }
         //項目特性曲線CSV出力
         public void OutICC_File(int ITEM)

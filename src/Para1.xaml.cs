@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
@@ -65,6 +66,7 @@ namespace EasyEstimation
         public string strLog = "";
         public string strModel = "";
         public double NALT = 5.0;
+        public bool CalcOK;
 
         public Para1()
         {
@@ -487,6 +489,10 @@ namespace EasyEstimation
                     DoEvents();
                     DoEvents();
                     ReadFullData();
+                    if (!CalcOK)
+                    {
+                        return;
+                    }
                     intRawFreqgjc = new int[intGroupNum][][];
                     intRawOmitFreq = new int[intGroupNum][];
                     for (int group = 0; group < intGroupNum; group++)
@@ -510,7 +516,7 @@ namespace EasyEstimation
                     {
                         for (int group = 0; group < intGroupNum; group++)
                         {
-                            int categoryCount = intRawFreqgjc[group][item].Length;
+                            int categoryCount = intRawFreqgjc.Max(freq => freq[item].Length);
                             if (categoryCount == 1)
                             {
                                 if (strModel == "NRM")
@@ -552,7 +558,7 @@ namespace EasyEstimation
                         {
                             for (int group = 0; group < intGroupNum; group++)
                             {
-                                int categoryCount = intRawFreqgjc[group][item].Length;
+                                int categoryCount = intRawFreqgjc.Max(freq => freq[item].Length);
                                 if (categoryCount == 1)
                                 {
                                     if (strModel == "NRM")
@@ -612,6 +618,7 @@ namespace EasyEstimation
         public void ReadFullData()
         {
             int lineNumber = 0;
+            CalcOK = false;
             try
             {
                 int groupColumn = 18;
@@ -732,6 +739,7 @@ namespace EasyEstimation
                             lineNumber = subject + 1;
                         }
                     }
+                    CalcOK = true;
                     if (intLang == 0)
                     {
                         StatusBox.Text += "\r\n";
@@ -1792,6 +1800,8 @@ namespace EasyEstimation
             {
                 iteration++;
                 maxChange = 0.0;
+                gradCommonA = 0.0;
+                hessCommonA = 0.0;
                 double[] gradA = new double[intAllItemNum];
                 double[][] gradG = new double[intAllItemNum][];
                 double[][,] infoG = new double[intAllItemNum][,];
@@ -2007,6 +2017,11 @@ namespace EasyEstimation
         public double dblP_jc(double theta, int j, int c)
         {
             double probability;
+            if (strModel == "3PL")
+            {
+                probability = dbl3P(theta, dblParaA[j][0], dblParaG[j][0], dblParaC[j]);
+                return c == 0 ? 1.0 - probability : probability;
+            }
             if (c == 0)
             {
                 probability = 1.0 - 1.0 / (1.0 + Math.Exp(-1.0 * D * (dblParaA[j][0] * theta + dblParaG[j][c])));
@@ -2025,6 +2040,11 @@ namespace EasyEstimation
 
         public double dblFunctionLnP_jc(double theta, int j, int c)
         {
+            if (strModel == "3PL")
+            {
+                double p3 = dbl3P(theta, dblParaA[j][0], dblParaG[j][0], dblParaC[j]);
+                return D * dblParaA[j][0] * (c - p3) * (p3 - dblParaC[j]) / ((1.0 - dblParaC[j]) * p3);
+            }
             double probability = dblP_jc(theta, j, c);
             double lower;
             double upper;
@@ -2125,7 +2145,7 @@ namespace EasyEstimation
                         double step;
                         for (int k = 0; k < slopeCount - 1; k++)
                         {
-                            oldValues[k] = dblParaA[item][k];
+                            oldValues[k + 1] = dblParaA[item][k + 1];
                             step = 0.0;
                             for (int l = 0; l < paraCount - 2; l++)
                             {
@@ -2138,12 +2158,12 @@ namespace EasyEstimation
                         {
                             if (Math.Abs(oldValues[k] - dblParaA[item][k]) > maxChange)
                             {
-                                maxChange = Math.Abs(dblParaA[item][k]);
+                                maxChange = Math.Abs(oldValues[k] - dblParaA[item][k]);
                             }
                         }
                         for (int k = interceptCount - 1; k < paraCount - 2; k++)
                         {
-                            oldValues[k - slopeCount + 1] = dblParaG[item][k - slopeCount + 1];
+                            oldValues[k - slopeCount + 2] = dblParaG[item][k - slopeCount + 2];
                             step = 0.0;
                             for (int l = 0; l < paraCount - 2; l++)
                             {
@@ -2156,7 +2176,7 @@ namespace EasyEstimation
                         {
                             if (Math.Abs(oldValues[k] - dblParaG[item][k]) > maxChange)
                             {
-                                maxChange = Math.Abs(dblParaG[item][k]);
+                                maxChange = Math.Abs(oldValues[k] - dblParaG[item][k]);
                             }
                         }
                     }
@@ -2795,8 +2815,9 @@ namespace EasyEstimation
                         {
                             line += string.Format(strItemID[item]) + "\r\n";
                             writer.Write(line);
+                            int categoryCount = strModel == "NRM" ? dblParaG[item].Length : dblParaG[item].Length + 1;
                             line = "  Category";
-                            for (int category = 0; category < dblParaB[item].Length + 1; category++)
+                            for (int category = 0; category < categoryCount; category++)
                             {
                                 line += ",      c" + (category + 1).ToString();
                             }
@@ -2807,9 +2828,9 @@ namespace EasyEstimation
                             {
                                 line += "\r\n";
                                 line += "   Group" + string.Format("{0,2:D2}", group + 1);
-                                for (int category = 0; category < dblParaB[item].Length + 1; category++)
+                                for (int category = 0; category < categoryCount; category++)
                                 {
-                                    line += string.Format(",{0,8:f0}", intRawFreqgjc[group][item][category]);
+                                    line += string.Format(",{0,8:f0}", category < intRawFreqgjc[group][item].Length ? intRawFreqgjc[group][item][category] : 0);
                                 }
                                 line += string.Format(",{0,8:f0}", intRawOmitFreq[group][item]);
                             }

@@ -1521,6 +1521,7 @@ namespace EasyEstimation
 				}
 				catch
 				{
+					CalcOK = false;
 					if (intLang == 0)
 					{
 						MessageBox.Show("Failure !");

@@ -34,6 +34,7 @@ namespace EasyEstimation
         public int[][][] intRawFreqgjc = null;
         public int[][] intRawOmitFreq = null;
         public string[] extData = null;
+        public bool CalcOK;
 
         public Sco1()
         {
@@ -275,6 +276,7 @@ namespace EasyEstimation
                     ReadFullData();
 
                     wait.Close();
+                    if (!CalcOK) return;
 
                     intRawFreqgjc = new int[intGroupNum][][];
                     intRawOmitFreq = new int[intGroupNum][];
@@ -330,6 +332,7 @@ namespace EasyEstimation
         {
             int i = 0;
             int lineNum = 0;
+            CalcOK = false;
             try{
                 int GroupCol = 18;
                 bool CheckOk4 = false;
@@ -465,6 +468,7 @@ namespace EasyEstimation
                             lineNum = i + 1;
                         }
                     }
+                    CalcOK = true;
                 }else{
                     if (intLang == 0)
                     {

@@ -197,6 +197,10 @@ namespace EasyEstimation
         private void dataGrid_SelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
         {
             WarntextBlock.Visibility = Visibility.Hidden;
+            if (dataGrid.Items.IndexOf(dataGrid.SelectedItem) < 0)
+            {
+                return;
+            }
             DataStatusBox.Text = f1.strItemID[dataGrid.Items.IndexOf(dataGrid.SelectedItem)] + "\r\n\r\n";
             DataStatusBox.Text += " RawData   Obs.     Pct.\r\n";
 

@@ -314,6 +314,10 @@ namespace EasyEstimation
         {
             int selectedRowIndex = dataGrid.Items.IndexOf(dataGrid.SelectedItem);
             WarntextBlock.Visibility = Visibility.Hidden;
+            if (selectedRowIndex < 0)
+            {
+                return;
+            }
 
             //選択項目表示
             this.DataStatusBox.Text = f1.strItemID[dataGrid.Items.IndexOf(dataGrid.SelectedItem)] + "\r\n\r\n";
@@ -400,7 +404,7 @@ namespace EasyEstimation
                                 string strTemp2 = "";
                                 for (int j = 0; j < strTemp.Length - 2; j++)
                                 {
-                                    dblTemp = Convert.ToDouble(strTemp[j + 2]);
+                                    double.TryParse(strTemp[j + 2], out dblTemp);
                                     strTemp2 = strTemp2 + String.Format(",{0,5:f2}", dblTemp);
                                 }
                                 strTemp2 = strTemp2.TrimStart(',');

@@ -588,22 +588,30 @@ namespace EasyEstimation
         //CSVファイル出力
         private void CSVOutButton_Click(object sender, RoutedEventArgs e)
         {
-            if (strLineType == "Info")
+            try
             {
-                OutFileName = OutFileName + "TestInfo.csv";
-                OutTIF_File();
-            }
-            else if (strLineType == "TCC")
-            {
-                OutFileName = OutFileName + "TCC.csv";
-                OutTCC_File();
-            }
-            string s = OutFileName;
-            int srt = s.LastIndexOf("\\");
-            int end = s.Length - srt;
-            OutFileName = s.Remove(srt + 1, end - 1);
+                if (strLineType == "Info")
+                {
+                    OutFileName = OutFileName + "TestInfo.csv";
+                    OutTIF_File();
+                }
+                else if (strLineType == "TCC")
+                {
+                    OutFileName = OutFileName + "TCC.csv";
+                    OutTCC_File();
+                }
+                string s = OutFileName;
+                int srt = s.LastIndexOf("\\");
+                int end = s.Length - srt;
+                OutFileName = s.Remove(srt + 1, end - 1);
 
-            FinishtextBlock.Visibility = Visibility.Visible;
+                FinishtextBlock.Visibility = Visibility.Visible;
+            }
+            catch
+            {
+                OutFileName = OutFileName.Remove(OutFileName.LastIndexOf("\\") + 1);
+                System.Windows.MessageBox.Show(this, "Error !");
+            }
         }
 
         //ファイル出力

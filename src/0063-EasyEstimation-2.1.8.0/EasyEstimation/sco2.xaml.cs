@@ -259,6 +259,7 @@ namespace EasyEstimation
         {
 
             int selected_row5 = dataGrid.Items.IndexOf(dataGrid.SelectedItem);
+            int[,] intOldData = (int[,])f1.intData.Clone();
 
             try
             {
@@ -304,6 +305,7 @@ namespace EasyEstimation
             }
             catch
             {
+                f1.intData = intOldData;
                 MessageBox.Show(this, "Fail to Data Edit !");
                 return;
             }
@@ -367,6 +369,7 @@ namespace EasyEstimation
             .OfType<object>()
             .Select(i => dataGrid.Items.IndexOf(i))
             .ToArray();
+            int[,] intOldData = (int[,])f1.intData.Clone();
 
             try
             {
@@ -417,6 +420,7 @@ namespace EasyEstimation
             }
             catch
             {
+                f1.intData = intOldData;
                 MessageBox.Show(this, "Fail to Data Edit !");
                 return;
             }
@@ -424,6 +428,7 @@ namespace EasyEstimation
             foreach (int SRow in selected_row5)
             {
                 f1.CalcFreq(SRow);
+                table.Rows[SRow]["Check"] = f1.intUseItem[SRow] == 0 ? "X" : "O";
             }
 
             int selected_row8 = dataGrid.Items.IndexOf(dataGrid.SelectedItem);

@@ -507,7 +507,15 @@ namespace EasyEstimation
                 StatusBox.Text += "\r\n[Write Result]";
                 StatusBox.SelectionStart = StatusBox.Text.Length;
                 StatusBox.ScrollToEnd();
-                OutPut_File();
+                try
+                {
+                    OutPut_File();
+                }
+                catch
+                {
+                    if (intLang == 0) MessageBox.Show(this, "Fail to write output !");
+                    else MessageBox.Show(this, "ファイル出力　失敗！");
+                }
                 DoEvents();
                 StatusBox.Text += "\r\n";
                 StatusBox.Text += "\r\nEND !";
@@ -1121,7 +1129,7 @@ namespace EasyEstimation
                         VE[i1, i] = wk5 * qqq - wk6 * sin;
                         VE[i1, j] = wk5 * sin + wk6 * qqq;
                     }
-                    wkA = wkB * cos - Amax * sin;
+                    wkA = wkB * cos - Amax * 2 * qqq * sin;
                     wk[i, i] = Ajj_Aii + wkA;
                     wk[j, j] = Ajj_Aii - wkA;
                     wk[i, j] = 0;
