@@ -600,18 +600,16 @@ namespace EasyEstimation
                     OutFileName = OutFileName + "TCC.csv";
                     OutTCC_File();
                 }
-                string s = OutFileName;
-                int srt = s.LastIndexOf("\\");
-                int end = s.Length - srt;
-                OutFileName = s.Remove(srt + 1, end - 1);
-
                 FinishtextBlock.Visibility = Visibility.Visible;
             }
             catch
             {
-                OutFileName = OutFileName.Remove(OutFileName.LastIndexOf("\\") + 1);
                 System.Windows.MessageBox.Show(this, "Error !");
             }
+            string s = OutFileName;
+            int srt = s.LastIndexOf("\\");
+            int end = s.Length - srt;
+            OutFileName = s.Remove(srt + 1, end - 1);
         }
 
         //ファイル出力
