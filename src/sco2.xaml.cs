@@ -68,11 +68,11 @@ namespace EasyEstimation
             table.Columns.Add("Check");
             DataRow row;
 
-            for (int c = 0; c < f1.intAllItemNum; c++)
+            for (int j = 0; j < f1.intAllItemNum; j++)
             {
                 row = table.NewRow();
-                row["ID"] = f1.strItemID[c];
-                if (f1.intUseItem[c] == 0) {
+                row["ID"] = f1.strItemID[j];
+                if (f1.intUseItem[j] == 0) {
 
                     row["Check"] = "X";
 
@@ -92,40 +92,40 @@ namespace EasyEstimation
             //initial status
             DataStatusBox.Text = f1.strItemID[0] + "\r\n\r\n";
 
-            DataStatusBox.Text += " " + "RawData" + "   " + "Obs." + "     " + "Pct." + "\r\n";
+            DataStatusBox.Text += " RawData   Obs.     Pct.\r\n";
 
-             for (int c = 0; c < f1.intGroupNum; c++)
+             for (int group = 0; group < f1.intGroupNum; group++)
             {
 
-                DataStatusBox.Text += "Group" + " " + (c + 1).ToString() + "\r\n";
-                   DataStatusBox.Text += " " + "RawData" + "   " + "Obs." + "     " + "Pct." + "\r\n";
-                 for (int d1 = 0; d1 < f1.intRawFreqgjc[c][0].Length; d1++)
+                DataStatusBox.Text += "Group " + (group + 1).ToString() + "\r\n";
+                   DataStatusBox.Text += " RawData   Obs.     Pct.\r\n";
+                 for (int category = 0; category < f1.intRawFreqgjc[group][0].Length; category++)
                 {
 
                     if (f1.intCheck01Start == 0)
                     {
-                        DataStatusBox.Text += " " + " " + " " + " " + d1.ToString().PadRight(6);
+                        DataStatusBox.Text += "    " + category.ToString().PadRight(6);
                     }
                     else
                     {
-                        DataStatusBox.Text += " " + " " + " " + " " +  (d1 + 1).ToString().PadRight(6);
+                        DataStatusBox.Text += "    " + (category + 1).ToString().PadRight(6);
                     }
-                    DataStatusBox.Text += f1.intRawFreqgjc[c][0][d1].ToString().PadLeft(10);
-                    if (f1.intGroupSubNum[0,c] == 0)
+                    DataStatusBox.Text += f1.intRawFreqgjc[group][0][category].ToString().PadLeft(10);
+                    if (f1.intGroupSubNum[0,group] == 0)
                     {
                         DataStatusBox.Text += "\r\n";
                     }
                     else
                     {
-                        DataStatusBox.Text += (Convert.ToDouble(f1.intRawFreqgjc[c][0][d1]) / Convert.ToDouble(f1.intGroupSubNum[0,c])).ToString("0.00%").PadLeft(10) + "\r\n";
+                        DataStatusBox.Text += (Convert.ToDouble(f1.intRawFreqgjc[group][0][category]) / Convert.ToDouble(f1.intGroupSubNum[0,group])).ToString("0.00%").PadLeft(10) + "\r\n";
                     }
-                    if (f1.intRawFreqgjc[c][0][d1] == 0)
+                    if (f1.intRawFreqgjc[group][0][category] == 0)
                     {
                         WarntextBlock.Visibility = Visibility.Visible;
                     }
 
                 }
-                DataStatusBox.Text += "Omit Freq." + f1.intRawOmitFreq[c][0].ToString().PadLeft(10) + "\r\n";
+                DataStatusBox.Text += "Omit Freq." + f1.intRawOmitFreq[group][0].ToString().PadLeft(10) + "\r\n";
 
                 DataStatusBox.Text += "\r\n";
 
@@ -143,45 +143,45 @@ namespace EasyEstimation
 
             WarntextBlock.Visibility = Visibility.Hidden;
 
-            int selected_row1 = dataGrid.Items.IndexOf(dataGrid.SelectedItem);
-            if (selected_row1 < 0)
+            int selectedRow = dataGrid.Items.IndexOf(dataGrid.SelectedItem);
+            if (selectedRow < 0)
             {
                 return;
             }
 
-            DataStatusBox.Text = f1.strItemID[selected_row1] + "\r\n\r\n";
+            DataStatusBox.Text = f1.strItemID[selectedRow] + "\r\n\r\n";
 
 
-            for (int c = 0; c < f1.intGroupNum; c++)
+            for (int group = 0; group < f1.intGroupNum; group++)
             {
-                DataStatusBox.Text += "Group" + " " + (c + 1).ToString() + "\r\n";
-                DataStatusBox.Text += " " + "RawData" + "   " + "Obs." + "     " + "Pct." + "\r\n";
-                for (int d1 = 0; d1 < f1.intRawFreqgjc[c][selected_row1].Length; d1++)
+                DataStatusBox.Text += "Group " + (group + 1).ToString() + "\r\n";
+                DataStatusBox.Text += " RawData   Obs.     Pct.\r\n";
+                for (int category = 0; category < f1.intRawFreqgjc[group][selectedRow].Length; category++)
                 {
 
                     if (f1.intCheck01Start == 0)
                     {
-                        DataStatusBox.Text += " " + " " + " " + " " + d1.ToString().PadRight(6);
+                        DataStatusBox.Text += "    " + category.ToString().PadRight(6);
                     }
                     else
                     {
-                        DataStatusBox.Text += " " + " " + " " + " " + (d1 + 1).ToString().PadRight(6);
+                        DataStatusBox.Text += "    " + (category + 1).ToString().PadRight(6);
                     }
-                    DataStatusBox.Text += f1.intRawFreqgjc[c][selected_row1][d1].ToString().PadLeft(10);
-                    if (f1.intGroupSubNum[selected_row1,c] == 0)
+                    DataStatusBox.Text += f1.intRawFreqgjc[group][selectedRow][category].ToString().PadLeft(10);
+                    if (f1.intGroupSubNum[selectedRow,group] == 0)
                     {
                         DataStatusBox.Text += "\r\n";
                     }
                     else
                     {
-                        DataStatusBox.Text += (Convert.ToDouble(f1.intRawFreqgjc[c][selected_row1][d1]) / Convert.ToDouble(f1.intGroupSubNum[selected_row1,c])).ToString("0.00%").PadLeft(10) + "\r\n";
+                        DataStatusBox.Text += (Convert.ToDouble(f1.intRawFreqgjc[group][selectedRow][category]) / Convert.ToDouble(f1.intGroupSubNum[selectedRow,group])).ToString("0.00%").PadLeft(10) + "\r\n";
                     }
-                    if (f1.intRawFreqgjc[c][selected_row1][d1] == 0)
+                    if (f1.intRawFreqgjc[group][selectedRow][category] == 0)
                     {
                         WarntextBlock.Visibility = Visibility.Visible;
                     }
                 }
-                DataStatusBox.Text += "Omit Freq." + f1.intRawOmitFreq[c][selected_row1].ToString().PadLeft(10) + "\r\n";
+                DataStatusBox.Text += "Omit Freq." + f1.intRawOmitFreq[group][selectedRow].ToString().PadLeft(10) + "\r\n";
 
                 DataStatusBox.Text += "\r\n";
 
@@ -225,17 +225,17 @@ namespace EasyEstimation
                 {
                     using (StreamReader r = new StreamReader(InFilePath, Encoding.GetEncoding("Shift-JIS")))
                     {
-                        string St = "";
+                        string newItemID = "";
                         for (int n = 0; n < f1.intAllItemNum; n++)
                         {
                             if (r.Peek() == -1)
                             {
                                 break;
                             }
-                            St = r.ReadLine();
-                            if (St != "")
+                            newItemID = r.ReadLine();
+                            if (newItemID != "")
                             {
-                                f1.strItemID[n] = St;
+                                f1.strItemID[n] = newItemID;
                                 table.Rows[n]["ID"] = f1.strItemID[n];
                             }
                         }
@@ -258,45 +258,45 @@ namespace EasyEstimation
         private void DataEditNowButton_Click(object sender, RoutedEventArgs e)
         {
 
-            int selected_row5 = dataGrid.Items.IndexOf(dataGrid.SelectedItem);
+            int selectedRow = dataGrid.Items.IndexOf(dataGrid.SelectedItem);
             int[,] intOldData = (int[,])f1.intData.Clone();
 
             try
             {
 
-                for (int s23 = 0; s23 < f1.intSubNum; s23++)
+                for (int i = 0; i < f1.intSubNum; i++)
                 {
                     if (f1.intCheck01Start == 0)
                     {
-                        if (DataEditFromBox.Text.Contains(f1.intData[s23, selected_row5].ToString()))
+                        if (DataEditFromBox.Text.Contains(f1.intData[i, selectedRow].ToString()))
                         {
 
-                            if (DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf(f1.intData[s23, selected_row5].ToString()), 1) == "X" ||
-                                DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf(f1.intData[s23, selected_row5].ToString()), 1) == "x")
+                            if (DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf(f1.intData[i, selectedRow].ToString()), 1) == "X" ||
+                                DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf(f1.intData[i, selectedRow].ToString()), 1) == "x")
                             {
-                                f1.intData[s23, selected_row5] = 999;
+                                f1.intData[i, selectedRow] = 999;
 
                             }
                             else
                             {
-                                f1.intData[s23, selected_row5] = Convert.ToInt32(DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf(f1.intData[s23, selected_row5].ToString()), 1));
+                                f1.intData[i, selectedRow] = Convert.ToInt32(DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf(f1.intData[i, selectedRow].ToString()), 1));
                             }
                         }
                     }
                     else
                     {
-                        if (DataEditFromBox.Text.Contains((f1.intData[s23, selected_row5] + 1).ToString()))
+                        if (DataEditFromBox.Text.Contains((f1.intData[i, selectedRow] + 1).ToString()))
                         {
 
-                            if (DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf((f1.intData[s23, selected_row5] + 1).ToString()), 1) == "X" ||
-                                DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf((f1.intData[s23, selected_row5] + 1).ToString()), 1) == "x")
+                            if (DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf((f1.intData[i, selectedRow] + 1).ToString()), 1) == "X" ||
+                                DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf((f1.intData[i, selectedRow] + 1).ToString()), 1) == "x")
                             {
-                                f1.intData[s23, selected_row5] = 999;
+                                f1.intData[i, selectedRow] = 999;
 
                             }
                             else
                             {
-                                f1.intData[s23, selected_row5] = Convert.ToInt32(DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf((f1.intData[s23, selected_row5] + 1).ToString()), 1)) - 1;
+                                f1.intData[i, selectedRow] = Convert.ToInt32(DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf((f1.intData[i, selectedRow] + 1).ToString()), 1)) - 1;
 
                             }
                         }
@@ -310,50 +310,50 @@ namespace EasyEstimation
                 return;
             }
 
-            f1.CalcFreq(selected_row5);
+            f1.CalcFreq(selectedRow);
 
-            DataStatusBox.Text = f1.strItemID[selected_row5] + "\r\n\r\n";
+            DataStatusBox.Text = f1.strItemID[selectedRow] + "\r\n\r\n";
 
 
-            for (int c = 0; c < f1.intGroupNum; c++)
+            for (int group = 0; group < f1.intGroupNum; group++)
             {
-                DataStatusBox.Text += "Group" + " " + (c + 1).ToString() + "\r\n";
-                DataStatusBox.Text += " " + "RawData" + "   " + "Obs." + "     " + "Pct." + "\r\n";
+                DataStatusBox.Text += "Group " + (group + 1).ToString() + "\r\n";
+                DataStatusBox.Text += " RawData   Obs.     Pct.\r\n";
 
-                for (int d1 = 0; d1 < f1.intRawFreqgjc[c][selected_row5].Length; d1++)
+                for (int category = 0; category < f1.intRawFreqgjc[group][selectedRow].Length; category++)
                 {
 
                     if (f1.intCheck01Start == 0)
                     {
-                        DataStatusBox.Text += " " + " " + " " + " " + d1.ToString().PadRight(6);
+                        DataStatusBox.Text += "    " + category.ToString().PadRight(6);
                     }
                     else
                     {
-                        DataStatusBox.Text += " " + " " + " " + " " + (d1 + 1).ToString().PadRight(6);
+                        DataStatusBox.Text += "    " + (category + 1).ToString().PadRight(6);
                     }
-                    DataStatusBox.Text += f1.intRawFreqgjc[c][selected_row5][d1].ToString().PadLeft(10);
-                    if (f1.intGroupSubNum[selected_row5,c] == 0)
+                    DataStatusBox.Text += f1.intRawFreqgjc[group][selectedRow][category].ToString().PadLeft(10);
+                    if (f1.intGroupSubNum[selectedRow,group] == 0)
                     {
                         DataStatusBox.Text += "\r\n";
                     }
                     else
                     {
-                        DataStatusBox.Text += (Convert.ToDouble(f1.intRawFreqgjc[c][selected_row5][d1]) / Convert.ToDouble(f1.intGroupSubNum[selected_row5,c])).ToString("0.00%").PadLeft(10) + "\r\n";
+                        DataStatusBox.Text += (Convert.ToDouble(f1.intRawFreqgjc[group][selectedRow][category]) / Convert.ToDouble(f1.intGroupSubNum[selectedRow,group])).ToString("0.00%").PadLeft(10) + "\r\n";
                     }   
                 
                 }
-                DataStatusBox.Text += "Omit Freq." + f1.intRawOmitFreq[c][selected_row5].ToString().PadLeft(10) + "\r\n";
+                DataStatusBox.Text += "Omit Freq." + f1.intRawOmitFreq[group][selectedRow].ToString().PadLeft(10) + "\r\n";
                 DataStatusBox.Text += "\r\n";
 
-                f1.intUseItem[selected_row5] = 1;
-                table.Rows[selected_row5]["Check"] = "O";
+                f1.intUseItem[selectedRow] = 1;
+                table.Rows[selectedRow]["Check"] = "O";
 
-                for (int i = 0; i < f1.intRawFreqgjc[0][selected_row5].Length; i++)
+                for (int i = 0; i < f1.intRawFreqgjc[0][selectedRow].Length; i++)
                 {
-                    if (f1.intRawFreqgjc[0][selected_row5][i] == 0)
+                    if (f1.intRawFreqgjc[0][selectedRow][i] == 0)
                     {
-                        f1.intUseItem[selected_row5] = 0;
-                        table.Rows[selected_row5]["Check"] = "X";
+                        f1.intUseItem[selectedRow] = 0;
+                        table.Rows[selectedRow]["Check"] = "X";
                     }
                 }
                 dataGrid.DataContext = table;
@@ -365,7 +365,7 @@ namespace EasyEstimation
         private void DataEditSelectedButton_Click(object sender, RoutedEventArgs e)
         {
 
-            int[] selected_row5 = dataGrid.SelectedItems
+            int[] selectedRows = dataGrid.SelectedItems
             .OfType<object>()
             .Select(i => dataGrid.Items.IndexOf(i))
             .ToArray();
@@ -373,44 +373,44 @@ namespace EasyEstimation
 
             try
             {
-                for (int s23 = 0; s23 < f1.intSubNum; s23++)
+                for (int i = 0; i < f1.intSubNum; i++)
                 {
-                    foreach (int SRow in selected_row5)
+                    foreach (int item in selectedRows)
                     {
 
                         if (f1.intCheck01Start == 0)
                         {
-                            if (DataEditFromBox.Text.Contains(f1.intData[s23, SRow].ToString()))
+                            if (DataEditFromBox.Text.Contains(f1.intData[i, item].ToString()))
                             {
 
 
-                                if (DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf(f1.intData[s23, SRow].ToString()), 1) == "X" ||
-                                    DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf(f1.intData[s23, SRow].ToString()), 1) == "x")
+                                if (DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf(f1.intData[i, item].ToString()), 1) == "X" ||
+                                    DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf(f1.intData[i, item].ToString()), 1) == "x")
                                 {
-                                    f1.intData[s23, SRow] = 999;
+                                    f1.intData[i, item] = 999;
 
                                 }
                                 else
                                 {
-                                    f1.intData[s23, SRow] = Convert.ToInt32(DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf(f1.intData[s23, SRow].ToString()), 1));
+                                    f1.intData[i, item] = Convert.ToInt32(DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf(f1.intData[i, item].ToString()), 1));
                                 }
                             }
                         }
                         else
                         {
-                            if (DataEditFromBox.Text.Contains((f1.intData[s23, SRow] + 1).ToString()))
+                            if (DataEditFromBox.Text.Contains((f1.intData[i, item] + 1).ToString()))
                             {
 
 
-                                if (DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf((f1.intData[s23, SRow] + 1).ToString()), 1) == "X" ||
-                                    DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf((f1.intData[s23, SRow] + 1).ToString()), 1) == "x")
+                                if (DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf((f1.intData[i, item] + 1).ToString()), 1) == "X" ||
+                                    DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf((f1.intData[i, item] + 1).ToString()), 1) == "x")
                                 {
-                                    f1.intData[s23, SRow] = 999;
+                                    f1.intData[i, item] = 999;
 
                                 }
                                 else
                                 {
-                                    f1.intData[s23, SRow] = Convert.ToInt32(DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf((f1.intData[s23, SRow] + 1).ToString()), 1)) - 1;
+                                    f1.intData[i, item] = Convert.ToInt32(DataEditToBox.Text.Substring(DataEditFromBox.Text.IndexOf((f1.intData[i, item] + 1).ToString()), 1)) - 1;
 
                                 }
                             }
@@ -425,49 +425,49 @@ namespace EasyEstimation
                 return;
             }
 
-            foreach (int SRow in selected_row5)
+            foreach (int item in selectedRows)
             {
-                f1.CalcFreq(SRow);
-                table.Rows[SRow]["Check"] = f1.intUseItem[SRow] == 0 ? "X" : "O";
+                f1.CalcFreq(item);
+                table.Rows[item]["Check"] = f1.intUseItem[item] == 0 ? "X" : "O";
             }
 
-            int selected_row8 = dataGrid.Items.IndexOf(dataGrid.SelectedItem);
-            if (selected_row8 < 0)
+            int selectedRow = dataGrid.Items.IndexOf(dataGrid.SelectedItem);
+            if (selectedRow < 0)
             {
                 return;
             }
 
-            DataStatusBox.Text = f1.strItemID[selected_row8] + "\r\n\r\n";
+            DataStatusBox.Text = f1.strItemID[selectedRow] + "\r\n\r\n";
 
             for (int group = 0; group < f1.intGroupNum; group++)
             {
 
-                DataStatusBox.Text += "Group" + " " + (group + 1).ToString() + "\r\n";
-                DataStatusBox.Text += " " + "RawData" + "   " + "Obs." + "     " + "Freq." + "\r\n";
+                DataStatusBox.Text += "Group " + (group + 1).ToString() + "\r\n";
+                DataStatusBox.Text += " RawData   Obs.     Freq.\r\n";
 
-                for (int Fi = 0; Fi < f1.intRawFreqgjc[group][selected_row8].Length; Fi++)
+                for (int category = 0; category < f1.intRawFreqgjc[group][selectedRow].Length; category++)
                 {
 
                     if (f1.intCheck01Start == 0)
                     {
-                        DataStatusBox.Text += " " + " " + " " + " " + Fi.ToString().PadRight(6);
+                        DataStatusBox.Text += "    " + category.ToString().PadRight(6);
                     }
                     else
                     {
-                        DataStatusBox.Text += " " + " " + " " + " " + (Fi + 1).ToString().PadRight(6);
+                        DataStatusBox.Text += "    " + (category + 1).ToString().PadRight(6);
                     }
-                    DataStatusBox.Text += f1.intRawFreqgjc[group][selected_row8][Fi].ToString().PadLeft(10);
-                    if (f1.intGroupSubNum[selected_row8, group] == 0)
+                    DataStatusBox.Text += f1.intRawFreqgjc[group][selectedRow][category].ToString().PadLeft(10);
+                    if (f1.intGroupSubNum[selectedRow, group] == 0)
                     {
                         DataStatusBox.Text += "\r\n";
                     }
                     else
                     {
-                        DataStatusBox.Text += (Convert.ToDouble(f1.intRawFreqgjc[group][selected_row8][Fi]) / Convert.ToDouble(f1.intGroupSubNum[selected_row8,group])).ToString("0.00%").PadLeft(10) + "\r\n";
+                        DataStatusBox.Text += (Convert.ToDouble(f1.intRawFreqgjc[group][selectedRow][category]) / Convert.ToDouble(f1.intGroupSubNum[selectedRow,group])).ToString("0.00%").PadLeft(10) + "\r\n";
                     }
 
                 }
-                DataStatusBox.Text += "Omit.Freq." + f1.intRawOmitFreq[group][selected_row8].ToString().PadLeft(10) + "\r\n";
+                DataStatusBox.Text += "Omit.Freq." + f1.intRawOmitFreq[group][selectedRow].ToString().PadLeft(10) + "\r\n";
 
 
                 DataStatusBox.Text += "\r\n";
@@ -481,31 +481,31 @@ namespace EasyEstimation
             {
                 using (StreamWriter w = new StreamWriter(f1.strOutFile, false, Encoding.GetEncoding("Shift-JIS")))
                 {
-                    for (int s30 = 0; s30 < f1.intSubNum; s30++)
+                    for (int i = 0; i < f1.intSubNum; i++)
                     {
-                        w.Write(f1.extData[s30]);
-                        for (int s29 = 0; s29 < f1.intAllItemNum; s29++)
+                        w.Write(f1.extData[i]);
+                        for (int j = 0; j < f1.intAllItemNum; j++)
                         {
                             if (Combo01Box.Text == "0")
                             {
-                                if (f1.intData[s30, s29] == 999)
+                                if (f1.intData[i, j] == 999)
                                 {
                                     w.Write(f1.omitChar);
                                 }
                                 else
                                 {
-                                    w.Write(f1.intData[s30, s29].ToString());
+                                    w.Write(f1.intData[i, j].ToString());
                                 }
                             }
                             else
                             {
-                                if (f1.intData[s30, s29] == 999)
+                                if (f1.intData[i, j] == 999)
                                 {
                                     w.Write(f1.omitChar);
                                 }
                                 else
                                 {
-                                    w.Write((f1.intData[s30, s29] + 1).ToString());
+                                    w.Write((f1.intData[i, j] + 1).ToString());
                                 }
                             }
                         }
