@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -15,7 +14,7 @@ namespace EasyEstimation
     /// </summary>
     public partial class OneF2 : Window
     {
-        public int intLang = new int();
+        public int intLang = 0;
         public DataTable table;
         OneF1 f1;
 
@@ -257,14 +256,14 @@ namespace EasyEstimation
                 {
                     using (StreamReader sr = new StreamReader(dragFilename, System.Text.Encoding.GetEncoding("Shift-JIS")))
                     {
-                        string willstrItemID = "";
+                        string newItemID = "";
                         for (int i = 0; i < f1.intAllItemNum; i++)
                         {
                             if (sr.Peek() == -1) break;
-                            willstrItemID = sr.ReadLine();
-                            if (willstrItemID != "")
+                            newItemID = sr.ReadLine();
+                            if (newItemID != "")
                             {
-                                f1.strItemID[i] = willstrItemID;
+                                f1.strItemID[i] = newItemID;
                                 table.Rows[i]["ID"] = f1.strItemID[i];
 
                             }

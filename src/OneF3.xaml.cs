@@ -13,9 +13,9 @@ namespace EasyEstimation
     public partial class OneF3 : Window
     {
         OneF1 f1;
-        public int intLang = new int();
+        public int intLang = 0;
         public double[] Value = new double[10];
-        public int YAxis = new int();
+        public int YAxis = 0;
 
         public OneF3()
         {
@@ -77,18 +77,18 @@ namespace EasyEstimation
                     this.YAxis += 5 - (this.YAxis % 5);
                 }
                 //横線
-                Line horizonLine = new Line();
-                horizonLine.X1 = 50; horizonLine.Y1 = 270;
-                horizonLine.X2 = 480; horizonLine.Y2 = 270;
-                horizonLine.Stroke = System.Windows.Media.Brushes.Black;
-                GraphCanvas.Children.Add(horizonLine);
+                Line line = new Line();
+                line.X1 = 50; line.Y1 = 270;
+                line.X2 = 480; line.Y2 = 270;
+                line.Stroke = System.Windows.Media.Brushes.Black;
+                GraphCanvas.Children.Add(line);
 
                 //縦線
-                horizonLine = new Line();
-                horizonLine.X1 = 50; horizonLine.Y1 = 270;
-                horizonLine.X2 = 50; horizonLine.Y2 = 10;
-                horizonLine.Stroke = System.Windows.Media.Brushes.Black;
-                GraphCanvas.Children.Add(horizonLine);
+                line = new Line();
+                line.X1 = 50; line.Y1 = 270;
+                line.X2 = 50; line.Y2 = 10;
+                line.Stroke = System.Windows.Media.Brushes.Black;
+                GraphCanvas.Children.Add(line);
 
                 //Y　5目盛
                 TextBlock tb;
@@ -96,11 +96,11 @@ namespace EasyEstimation
                 for (int i = 0; i < 5; i++)
                 {
                     //Y　短い線
-                    horizonLine = new Line();
-                    horizonLine.X1 = 50; horizonLine.Y1 = i * 50 + 20;
-                    horizonLine.X2 = 55; horizonLine.Y2 = i * 50 + 20;
-                    horizonLine.Stroke = System.Windows.Media.Brushes.Black;
-                    GraphCanvas.Children.Add(horizonLine);
+                    line = new Line();
+                    line.X1 = 50; line.Y1 = i * 50 + 20;
+                    line.X2 = 55; line.Y2 = i * 50 + 20;
+                    line.Stroke = System.Windows.Media.Brushes.Black;
+                    GraphCanvas.Children.Add(line);
 
                     //数値を代入
                     string temp = "";
@@ -124,11 +124,11 @@ namespace EasyEstimation
                 for (int i = 0; i < 10; i++)
                 {
                     //X軸短い線
-                    horizonLine = new Line();
-                    horizonLine.X1 = i * 40 + 80; horizonLine.Y1 = 270;
-                    horizonLine.X2 = i * 40 + 80; horizonLine.Y2 = 265;
-                    horizonLine.Stroke = System.Windows.Media.Brushes.Black;
-                    GraphCanvas.Children.Add(horizonLine);
+                    line = new Line();
+                    line.X1 = i * 40 + 80; line.Y1 = 270;
+                    line.X2 = i * 40 + 80; line.Y2 = 265;
+                    line.Stroke = System.Windows.Media.Brushes.Black;
+                    GraphCanvas.Children.Add(line);
 
                     //数値を代入
                     string temp = Convert.ToString(i + 1);
@@ -151,11 +151,11 @@ namespace EasyEstimation
                     //線
                     if (i != 0)
                     {
-                        horizonLine = new Line();
-                        horizonLine.X1 = i * 40 + 80; horizonLine.Y1 = 270 - (Value[i]) * (250.0 / this.YAxis);
-                        horizonLine.X2 = (i - 1) * 40 + 80; horizonLine.Y2 = 270 - (Value[i - 1]) * (250.0 / this.YAxis);
-                        horizonLine.Stroke = System.Windows.Media.Brushes.Black;
-                        GraphCanvas.Children.Add(horizonLine);
+                        line = new Line();
+                        line.X1 = i * 40 + 80; line.Y1 = 270 - (Value[i]) * (250.0 / this.YAxis);
+                        line.X2 = (i - 1) * 40 + 80; line.Y2 = 270 - (Value[i - 1]) * (250.0 / this.YAxis);
+                        line.Stroke = System.Windows.Media.Brushes.Black;
+                        GraphCanvas.Children.Add(line);
                     }
                 }
             }
