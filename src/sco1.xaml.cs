@@ -194,12 +194,12 @@ namespace EasyEstimation
                         strLines = srFile.ReadLine();
                     }
                   
-                    bool CheckOk4 = false;
-                    while (CheckOk4 == false)
+                    bool CheckGroupCol = false;
+                    while (CheckGroupCol == false)
                     {
                         try{
-                            int onlyOne = Convert.ToInt32( GroupColBox.Text);
-                            CheckOk4 = true;
+                            Convert.ToInt32(GroupColBox.Text);
+                            CheckGroupCol = true;
                         }
                         catch{
                             if (intLang == 0)
@@ -216,13 +216,13 @@ namespace EasyEstimation
                     }
 
                     int intDataCol = 5;
-                    bool CheckOk1 = false;
-                    while (CheckOk1 == false)
+                    bool CheckDataCol = false;
+                    while (CheckDataCol == false)
                     {
                         try
                         {
                             intDataCol = Convert.ToInt32(DataColBox.Text);
-                            CheckOk1 = true;
+                            CheckDataCol = true;
                         }
                         catch
                         {
@@ -335,13 +335,13 @@ namespace EasyEstimation
             CalcOK = false;
             try{
                 int GroupCol = 18;
-                bool CheckOk4 = false;
-                while (CheckOk4 == false)
+                bool CheckGroupCol = false;
+                while (CheckGroupCol == false)
                 {
                     try
                     {
                         GroupCol = Convert.ToInt32(GroupColBox.Text);
-                        CheckOk4 = true;
+                        CheckGroupCol = true;
                     }
                     catch
                     {
@@ -359,13 +359,13 @@ namespace EasyEstimation
                 }
 
                 int DataCol = 33;
-                bool CheckOk1 = false;
-                while (CheckOk1 == false)
+                bool CheckDataCol = false;
+                while (CheckDataCol == false)
                 {
                     try
                     {
                         DataCol = Convert.ToInt32(DataColBox.Text);
-                        CheckOk1 = true;
+                        CheckDataCol = true;
                     }
                     catch
                     {
@@ -400,7 +400,7 @@ namespace EasyEstimation
                         string strLines = "";
                         intData = new int[(this.intSubNum), (this.intAllItemNum)];
                         intGroup = new int[this.intSubNum];
-                        int[] minMark = new int[intAllItemNum];
+                        int[] intItemCate = new int[intAllItemNum];
 
                         i = 0;
                         extData = new string[intSubNum];
@@ -446,7 +446,7 @@ namespace EasyEstimation
                                         {
                                             intData[i, j] = Convert.ToInt32(strLines.Substring(j, 1), 16) - 1;
                                         }
-                                        if (intData[i, j] + 1 > minMark[j]) minMark[j] = intData[i, j] + 1;
+                                        if (intData[i, j] + 1 > intItemCate[j]) intItemCate[j] = intData[i, j] + 1;
                                     }
                                     else
                                     {
