@@ -33,14 +33,14 @@ namespace EasyEstimation
         public double TestScoreSD; // テスト得点のSD
         private double alpha; // α係数
         public double[,] TetCorr; // ポリコリック相関係数
-        public int[,] NNN; // キャラクタリック曲線を推定したn数
+        public int[,] NNN; // 項目対の両方に回答した人数
         public double[,] VE; // 相関係数行列の固有ベクトル
-        public double[] EigenVector; // 相関係数行列固有値格納用
+        public double[] EigenValue; // 相関係数行列固有値格納用
         public String[] strItemID; // 項目ID
         public DateTime nowTime; // 日時
         public int[][][] intRawFreqgjc; // 度数分布
         public int[][] intRawOmitFreq; // 欠測の個数
-        public String[] extData; // 研究責任者群のデータ
+        public String[] extData; // 反応データより前の列（IDなど）
         public bool CalcOK; // OKだった？
         public string omitChar = ""; //欠測
         public bool CheckEigen = true;// 固有値計算失敗したか? 
@@ -537,8 +537,7 @@ namespace EasyEstimation
 
             {
                 System.Text.Encoding enc = System.Text.Encoding.GetEncoding("Shift_JIS");
-                String ID = "";
-                ID += "ID\"";
+                String strLine = "";
 
                 // 基本統計量
                 if (intLang == 0)
@@ -555,18 +554,18 @@ namespace EasyEstimation
                 }
                 for (int i = 0; i < intAllItemNum; i++)
                 {
-                    ID = "";
+                    strLine = "";
                     if (intUseItem[i] == 0)
                     {
                         if (enc.GetByteCount(strItemID[i]) < 12)
                         {
                             for (int j = 0; j < (12 - enc.GetByteCount(strItemID[i])); j++)
                             {
-                                ID = ID + " ";
+                                strLine = strLine + " ";
                             }
                         }
-                        ID = ID + strItemID[i] + ",   None";
-                        sw.Write(ID + "\r\n");
+                        strLine = strLine + strItemID[i] + ",   None";
+                        sw.Write(strLine + "\r\n");
                     }
                     else
                     {
@@ -574,19 +573,19 @@ namespace EasyEstimation
                         {
                             for (int j = 0; j < (12 - enc.GetByteCount(strItemID[i])); j++)
                             {
-                                ID = ID + " ";
+                                strLine = strLine + " ";
                             }
                         }
 
                         if (Combo01Box.Text == "1")
                         {
-                            ID = ID + strItemID[i] + String.Format(",{0,10:f5},{1,10:f5}", dblCP[i] + 1, dblPB[i]);
-                            sw.Write(ID + "\r\n");
+                            strLine = strLine + strItemID[i] + String.Format(",{0,10:f5},{1,10:f5}", dblCP[i] + 1, dblPB[i]);
+                            sw.Write(strLine + "\r\n");
                         }
                         else
                         {
-                            ID = ID + strItemID[i] + String.Format(",{0,10:f5},{1,10:f5}", dblCP[i], dblPB[i]);
-                            sw.Write(ID + "\r\n");
+                            strLine = strLine + strItemID[i] + String.Format(",{0,10:f5},{1,10:f5}", dblCP[i], dblPB[i]);
+                            sw.Write(strLine + "\r\n");
                         }
                     }
                 }
@@ -632,10 +631,10 @@ namespace EasyEstimation
                         sw.Write("\r\n");
                         sw.Write("因子番号,    固有値\r\n");
                     }
-                    for (int i = 0; i < EigenVector.Length; i++)
+                    for (int i = 0; i < EigenValue.Length; i++)
                     {
-                        ID = "Eigen" + String.Format("{0:00000}", i + 1) + String.Format(",{0,10:f5}", EigenVector[EigenVector.Length - 1 - i]);
-                        sw.Write(ID + "\r\n");
+                        strLine = "Eigen" + String.Format("{0:00000}", i + 1) + String.Format(",{0,10:f5}", EigenValue[EigenValue.Length - 1 - i]);
+                        sw.Write(strLine + "\r\n");
                     }
                 }
                 else
@@ -661,52 +660,52 @@ namespace EasyEstimation
                     {
                         sw.Write("ポリコリック相関係数行列\r\n");
                     }
-                    ID = "            ";
+                    strLine = "            ";
                     for (int i = 0; i < intAllItemNum; i++)
                     {
-                        ID += ",";
+                        strLine += ",";
                         if (enc.GetByteCount(strItemID[i]) < 12)
                         {
                             for (int j = 0; j < (12 - enc.GetByteCount(strItemID[i])); j++)
                             {
-                                ID += " ";
+                                strLine += " ";
                             }
                         }
-                        ID += strItemID[i];
+                        strLine += strItemID[i];
                     }
-                    sw.Write(ID + "\r\n");
+                    sw.Write(strLine + "\r\n");
 
-                    ID = "";
+                    strLine = "";
                     for (int i = 0; i < intAllItemNum; i++)
                     {
-                        ID = "";
+                        strLine = "";
                         if (enc.GetByteCount(strItemID[i]) < 12)
                         {
                             for (int j = 0; j < (12 - enc.GetByteCount(strItemID[i])); j++)
                             {
-                                ID += " ";
+                                strLine += " ";
                             }
                         }
-                        ID += strItemID[i];
+                        strLine += strItemID[i];
                         for (int j = 0; j < intAllItemNum; j++)
                         {
                             if (intUseItem[i] == 0)
                             {
-                                ID += ",     -------";
+                                strLine += ",     -------";
                             }
                             else
                             {
                                 if (intUseItem[j] == 0)
                                 {
-                                    ID += ",     -------";
+                                    strLine += ",     -------";
                                 }
                                 else
                                 {
-                                    ID += String.Format(",{0,12:f5}", TetCorr[i, j]);
+                                    strLine += String.Format(",{0,12:f5}", TetCorr[i, j]);
                                 }
                             }
                         }
-                        sw.Write(ID + "\r\n");
+                        sw.Write(strLine + "\r\n");
                     }
                 }
             }
@@ -752,24 +751,24 @@ namespace EasyEstimation
                     OneF3 OneFLine = new OneF3();
                     OneFLine.setParent(this);
                     OneFLine.intLang = intLang;
-                    OneFLine.YAxis = (int)EigenVector[EigenVector.Length - 1];
+                    OneFLine.YAxis = (int)EigenValue[EigenValue.Length - 1];
                     OneFLine.Owner = this;
                     for (int i = 0; i < 10; i++)
                     {
-                        if (EigenVector.Length < 10)
+                        if (EigenValue.Length < 10)
                         {
-                            if (i >= EigenVector.Length)
+                            if (i >= EigenValue.Length)
                             {
                                 OneFLine.Value[i] = 0;
                             }
                             else
                             {
-                                OneFLine.Value[i] = EigenVector[EigenVector.Length - 1 - i];
+                                OneFLine.Value[i] = EigenValue[EigenValue.Length - 1 - i];
                             }
                         }
                         else
                         {
-                            OneFLine.Value[i] = EigenVector[EigenVector.Length - 1 - i];
+                            OneFLine.Value[i] = EigenValue[EigenValue.Length - 1 - i];
                         }
                     }
 
@@ -950,11 +949,11 @@ namespace EasyEstimation
 
                                         for (int k1 = 1; k1 < intItemCate[i1]; k1++)
                                         {
-                                            wkA[k1] = pnorm(wkA[k1]);
+                                            wkA[k1] = qnorm(wkA[k1]);
                                         }
                                         for (int k2 = 1; k2 < intItemCate[i2]; k2++)
                                         {
-                                            wkB[k2] = pnorm(wkB[k2]);
+                                            wkB[k2] = qnorm(wkB[k2]);
                                         }
                                         wkA[0] = -99;
                                         wkB[0] = -99;
@@ -977,18 +976,9 @@ namespace EasyEstimation
                                             {
                                                 for (int k2 = 1; k2 < intItemCate[i2] + 1; k2++)
                                                 {
-                                                    double[] wk1 = new double[4];
                                                     wk2 = BND(wkA[k1], wkB[k2], sum1) - BND(wkA[k1 - 1], wkB[k2], sum1) - BND(wkA[k1], wkB[k2 - 1], sum1) + BND(wkA[k1 - 1], wkB[k2 - 1], sum1);
-                                                    wk1[0] = BND(wkA[k1], wkB[k2], sum1);
-                                                    wk1[1] = BND(wkA[k1 - 1], wkB[k2], sum1);
-                                                    wk1[2] = BND(wkA[k1], wkB[k2 - 1], sum1);
-                                                    wk1[3] = BND(wkA[k1 - 1], wkB[k2 - 1], sum1);
 
-                                                    sum2 += wk[k1 - 1, k2 - 1] / wk2 * (pbnorm(wkA[k1], wkB[k2], sum1) - pbnorm(wkA[k1 - 1], wkB[k2], sum1) - pbnorm(wkA[k1], wkB[k2 - 1], sum1) + pbnorm(wkA[k1 - 1], wkB[k2 - 1], sum1));
-                                                    wk1[0] = pbnorm(wkA[k1], wkB[k2], sum1);
-                                                    wk1[1] = pbnorm(wkA[k1 - 1], wkB[k2], sum1);
-                                                    wk1[2] = pbnorm(wkA[k1], wkB[k2 - 1], sum1);
-                                                    wk1[3] = pbnorm(wkA[k1 - 1], wkB[k2 - 1], sum1);
+                                                    sum2 += wk[k1 - 1, k2 - 1] / wk2 * (dbnorm(wkA[k1], wkB[k2], sum1) - dbnorm(wkA[k1 - 1], wkB[k2], sum1) - dbnorm(wkA[k1], wkB[k2 - 1], sum1) + dbnorm(wkA[k1 - 1], wkB[k2 - 1], sum1));
                                                 }
                                             }
                                             if (sum2 == 0)
@@ -1074,7 +1064,6 @@ namespace EasyEstimation
                 double Ajj = 0;
                 double Aii = 0;
                 double Ajj_Aii = 0;
-                double kai = 0;
                 double Amax = 0;
                 double wkA = 0;
                 double wkB = 0;
@@ -1136,18 +1125,18 @@ namespace EasyEstimation
                     wk[j, i] = 0;
                 }
 
-                EigenVector = new double[intUseItemNum];
+                EigenValue = new double[intUseItemNum];
                 for (int i1 = 0; i1 < intUseItemNum; i1++)
                 {
-                    EigenVector[i1] = wk[i1, i1];
+                    EigenValue[i1] = wk[i1, i1];
                 }
-                Array.Sort(EigenVector);
+                Array.Sort(EigenValue);
             }
         }
         #endregion
 
         #region 標準正規分布の分位関数
-        public double pnorm(double qn)
+        public double qnorm(double qn)
         {
             double[] a = new double[]{
             1.5707962880, 0.037069879060, -0.00083643535890, -0.00022509471760, 0.0000068412182990,
@@ -1211,7 +1200,7 @@ namespace EasyEstimation
         }
         #endregion
         #region p(z1 = x, z2 = y | rho)
-        public double pbnorm(double x, double y, double rho)
+        public double dbnorm(double x, double y, double rho)
         {
             if (x == 99 || y == 99) return 0;
             if (x == -99 || y == -99) return 0;
