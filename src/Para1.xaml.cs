@@ -1238,7 +1238,7 @@ namespace EasyEstimation
                                     thresholdZ[item][k] += Convert.ToDouble(ItemResNum_jc[item][category]);
                                 }
                                 thresholdZ[item][k] = thresholdZ[item][k] / Convert.ToDouble(ItemResNum[item]);
-                                thresholdZ[item][k] = pnorm(thresholdZ[item][k]);
+                                thresholdZ[item][k] = qnorm(thresholdZ[item][k]);
                                 thresholdDensity[item][k] = h(thresholdZ[item][k]);
                             }
                         }
@@ -2275,7 +2275,7 @@ namespace EasyEstimation
             return inverse;
         }
 
-        public double pnorm(double qn)
+        public double qnorm(double qn)
         {
             double[] coefficients = new double[]
             {
