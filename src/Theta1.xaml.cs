@@ -927,7 +927,7 @@ namespace EasyEstimation
 												if (strModel[j] == "1PL" || strModel[j] == "2PL" || strModel[j] == "3PL")
 												{
 													dblTest = dbl3P(dblTheta1, dblParaA[j][0], dblParaB[j][0], dblParaC[j]);
-													dblDY += D * dblParaA[j][0] * ((double)intData[i, j] - dblTest) * (dblTest - dblParaC[j]) / ((1.0 - dblParaC[j]) * dblTest);
+													dblDY += D * dblParaA[j][0] * (intData[i, j] - dblTest) * (dblTest - dblParaC[j]) / ((1.0 - dblParaC[j]) * dblTest);
 												}
 												else if (strModel[j] == "GRM" || strModel[j] == "GRMA")
 												{
@@ -1157,7 +1157,7 @@ namespace EasyEstimation
 														{
 															double dblP1 = 0.0;
 															dblP1 = dbl3P(dblThetaA, dblParaA[j][0], dblParaB[j][0], dblParaC[j]);
-															dblL += ((double)intData[i, j] * Math.Log(dblP1)) + ((1 - (double)intData[i, j]) * Math.Log(1.0 - dblP1));
+															dblL += (intData[i, j] * Math.Log(dblP1)) + ((1 - intData[i, j]) * Math.Log(1.0 - dblP1));
 														}
 													}
 												}
@@ -1180,7 +1180,7 @@ namespace EasyEstimation
 															{
 																double dblP2 = 0.0;
 																dblP2 = dbl3P(dblThetaA, dblParaA[j][0], dblParaB[j][0], dblParaC[j]);
-																dblMax += ((double)intData[i, j] * Math.Log(dblP2)) + ((1 - (double)intData[i, j]) * Math.Log(1.0 - dblP2));
+																dblMax += (intData[i, j] * Math.Log(dblP2)) + ((1 - intData[i, j]) * Math.Log(1.0 - dblP2));
 															}
 														}
 													}
@@ -1210,7 +1210,7 @@ namespace EasyEstimation
 															}
 															else
 															{
-																dblDY += D * dblParaA[j][0] * ((double)intData[i, j] - dblTest);
+																dblDY += D * dblParaA[j][0] * (intData[i, j] - dblTest);
 															}
 														}
 													}
@@ -1287,7 +1287,7 @@ namespace EasyEstimation
 													if (strModel[j] == "1PL" || strModel[j] == "2PL" || strModel[j] == "3PL")
 													{
 														dblP2 = dbl3P(dblThetaA, dblParaA[j][0], dblParaB[j][0], dblParaC[j]);
-														dblL += ((double)intData[i, j] * Math.Log(dblP2)) + ((1 - (double)intData[i, j]) * Math.Log(1.0 - dblP2));
+														dblL += (intData[i, j] * Math.Log(dblP2)) + ((1 - intData[i, j]) * Math.Log(1.0 - dblP2));
 													}
 													else if (strModel[j] == "GRM" || strModel[j] == "GRMA")
 													{
@@ -1314,7 +1314,7 @@ namespace EasyEstimation
 														if (strModel[j] == "1PL" || strModel[j] == "2PL" || strModel[j] == "3PL")
 														{
 															dblP2 = dbl3P(dblThetaA, dblParaA[j][0], dblParaB[j][0], dblParaC[j]);
-															dblMax += ((double)intData[i, j] * Math.Log(dblP2)) + ((1 - (double)intData[i, j]) * Math.Log(1.0 - dblP2));
+															dblMax += (intData[i, j] * Math.Log(dblP2)) + ((1 - intData[i, j]) * Math.Log(1.0 - dblP2));
 														}
 														else if (strModel[j] == "GRM" || strModel[j] == "GRMA")
 														{
@@ -1351,7 +1351,7 @@ namespace EasyEstimation
 													if (strModel[j] == "1PL" || strModel[j] == "2PL" || strModel[j] == "3PL")
 													{
 														dblTest = dbl3P(dblTheta1, dblParaA[j][0], dblParaB[j][0], dblParaC[j]);
-														dblDY += D * dblParaA[j][0] * ((double)intData[i, j] - dblTest) * (dblTest - dblParaC[j]) / ((1.0 - dblParaC[j]) * dblTest);
+														dblDY += D * dblParaA[j][0] * (intData[i, j] - dblTest) * (dblTest - dblParaC[j]) / ((1.0 - dblParaC[j]) * dblTest);
 													}
 													else if (strModel[j] == "GRM" || strModel[j] == "GRMA")
 													{
@@ -1499,18 +1499,18 @@ namespace EasyEstimation
 										{
 											for (int k = 0; k < dblParaB[j].Length + 1; k++)
 											{
-												dblV1 += ((double)k - dblEx) * ((double)k - dblEx) * dblP_jc(dblTheta[i], j, k);
-												dblV2 += ((double)k - dblEx) * ((double)k - dblEx) * ((double)k - dblEx) * ((double)k - dblEx) * dblP_jc(dblTheta[i], j, k);
+												dblV1 += (k - dblEx) * (k - dblEx) * dblP_jc(dblTheta[i], j, k);
+												dblV2 += (k - dblEx) * (k - dblEx) * (k - dblEx) * (k - dblEx) * dblP_jc(dblTheta[i], j, k);
 											}
 										}
-										dblOutFit[i] += Math.Pow(((double)intData[i, j] - dblEx) / Math.Sqrt(dblV1), 2);
+										dblOutFit[i] += Math.Pow((intData[i, j] - dblEx) / Math.Sqrt(dblV1), 2);
 										dblW[i] += dblV1;
-										dblInFit[i] += Math.Pow(((double)intData[i, j] - dblEx) / Math.Sqrt(dblV1), 2) * dblV1;
+										dblInFit[i] += Math.Pow((intData[i, j] - dblEx) / Math.Sqrt(dblV1), 2) * dblV1;
 										dblq2[i] += dblV2 - dblV1 * dblV1;
 									}
 								}
-								dblOutFit[i] = dblOutFit[i] / (double)intCatNum;
-								dblOutFitS[i] = ((Math.Log(dblOutFit[i]) + dblOutFit[i] - 1.0) * Math.Sqrt(((double)intCatNum - 1.0) / 8.0));
+								dblOutFit[i] = dblOutFit[i] / intCatNum;
+								dblOutFitS[i] = ((Math.Log(dblOutFit[i]) + dblOutFit[i] - 1.0) * Math.Sqrt((intCatNum - 1.0) / 8.0));
 								dblInFit[i] = dblInFit[i] / dblW[i];
 								dblq2[i] = dblq2[i] / (dblW[i] * dblW[i]);
 								dblq[i] = Math.Sqrt(dblq2[i]);
@@ -1876,7 +1876,7 @@ namespace EasyEstimation
 						dblNPreDistP[k] += n_jk[j, k] / intSubNumJ[j];
 					}
 				}
-				dblNPreDistP[k] = dblNPreDistP[k] / (double)(intAllItemNum - intNoRS);
+				dblNPreDistP[k] = dblNPreDistP[k] / (intAllItemNum - intNoRS);
 				if (Math.Abs(dblNPreDistP[k] - dblKeep) > kijun_All)
 				{
 					kijun_All = Math.Abs(dblNPreDistP[k] - dblKeep);
@@ -1907,7 +1907,7 @@ namespace EasyEstimation
 			rndy = rndz;
 			rndz = rndw;
 			rndw = rndw ^ (rndw >> 19) ^ (rndt ^ (rndt >> 8));
-			return (double)rndw / 2147483647.0;
+			return rndw / 2147483647.0;
 		}
 		public void OutPut_File()
 		{
