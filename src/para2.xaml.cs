@@ -220,11 +220,11 @@ namespace EasyEstimation
             for (int i = 0; i < f1.intAllItemNum; i++)
             {
                 table.Rows[i]["Use"] = "X";
-                for (int j = 0; j < f1.intGroupNum; j++)
+                for (int group = 0; group < f1.intGroupNum; group++)
                 {
-                    for (int j2 = 0; j2 < f1.intRawFreqgjc[j][i].Length; j2++)
+                    for (int category = 0; category < f1.intRawFreqgjc[group][i].Length; category++)
                     {
-                        if (f1.intRawFreqgjc[j][i][j2] > 0)
+                        if (f1.intRawFreqgjc[group][i][category] > 0)
                         {
                             table.Rows[i]["Use"] = "O";
                         }
@@ -253,11 +253,11 @@ namespace EasyEstimation
             foreach (int i in index)
             {
                 table.Rows[i]["Use"] = "X";
-                for (int j = 0; j < f1.intGroupNum; j++)
+                for (int group = 0; group < f1.intGroupNum; group++)
                 {
-                    for (int j2 = 0; j2 < f1.intRawFreqgjc[j][i].Length; j2++)
+                    for (int category = 0; category < f1.intRawFreqgjc[group][i].Length; category++)
                     {
-                        if (f1.intRawFreqgjc[j][i][j2] > 0)
+                        if (f1.intRawFreqgjc[group][i][category] > 0)
                         {
                             table.Rows[i]["Use"] = "O";
                         }
@@ -290,11 +290,11 @@ namespace EasyEstimation
             {
                 if (table.Rows[selectedRowIndex]["Use"].ToString() == "X")
                 {
-                    for (int i = 0; i < f1.intGroupNum; i++)
+                    for (int group = 0; group < f1.intGroupNum; group++)
                     {
-                        for (int i2 = 0; i2 < f1.intRawFreqgjc[i][selectedRowIndex].Length; i2++)
+                        for (int category = 0; category < f1.intRawFreqgjc[group][selectedRowIndex].Length; category++)
                         {
-                            if (f1.intRawFreqgjc[i][selectedRowIndex][i2] > 0)
+                            if (f1.intRawFreqgjc[group][selectedRowIndex][category] > 0)
                             {
                                 table.Rows[selectedRowIndex]["Use"] = "O";
                             }
@@ -412,8 +412,8 @@ namespace EasyEstimation
                             }
 
 
-                            Boolean booTemp = false; ;
-                            double douTemp;
+                            Boolean booTemp = false;
+                            double dblValue;
                             if (strTemp.Length == 0 || strTemp.Length == 1 || strTemp.Length == 2)
                             {
                                 booTemp = true;
@@ -422,7 +422,7 @@ namespace EasyEstimation
                             {
                                 for (int j = 2; j < strTemp.Length; j++)
                                 {
-                                    if (double.TryParse(Convert.ToString(strTemp[j]), out douTemp) == false)
+                                    if (double.TryParse(strTemp[j], out dblValue) == false)
                                     {
                                         booTemp = true;
                                     }
@@ -460,9 +460,9 @@ namespace EasyEstimation
                                     {
                                         f1.dblParaA[i][0] = Convert.ToDouble(strTemp[2]) * 1.702;
                                     }
-                                    for (int j2 = 0; j2 < f1.dblParaB[i].Length; j2++)
+                                    for (int k = 0; k < f1.dblParaB[i].Length; k++)
                                     {
-                                        f1.dblParaB[i][j2] = Convert.ToDouble(strTemp[3 + j2]);
+                                        f1.dblParaB[i][k] = Convert.ToDouble(strTemp[3 + k]);
                                     }
                                 }
                                 else if (strTemp[1].Trim() == "NRM")
@@ -476,22 +476,22 @@ namespace EasyEstimation
                                     f1.dblParaG[i] = new double[intTemp];
                                     f1.dblParaGSE[i] = new double[intTemp];
 
-                                    for (int j2 = 0; j2 < intTemp; j2++)
+                                    for (int k = 0; k < intTemp; k++)
                                     {
                                         if (f1.booD1702 == false)
                                         {
-                                            f1.dblParaA[i][j2] = Convert.ToDouble(strTemp[j2 + 2]);
+                                            f1.dblParaA[i][k] = Convert.ToDouble(strTemp[k + 2]);
                                         }
                                         else
                                         {
-                                            f1.dblParaA[i][j2] = Convert.ToDouble(strTemp[j2 + 2]) * 1.702;
+                                            f1.dblParaA[i][k] = Convert.ToDouble(strTemp[k + 2]) * 1.702;
                                         }
-                                        f1.dblParaG[i][j2] = Convert.ToDouble(strTemp[j2 + 2 + intTemp]);
+                                        f1.dblParaG[i][k] = Convert.ToDouble(strTemp[k + 2 + intTemp]);
                                     }
-                                    for (int j2 = 1; j2 < f1.dblParaA[i].Length; j2++)
+                                    for (int k = 1; k < f1.dblParaA[i].Length; k++)
                                     {
-                                        f1.dblParaA[i][j2] = f1.dblParaA[i][j2] - f1.dblParaA[i][0];
-                                        f1.dblParaG[i][j2] = f1.dblParaG[i][j2] - f1.dblParaG[i][0];
+                                        f1.dblParaA[i][k] = f1.dblParaA[i][k] - f1.dblParaA[i][0];
+                                        f1.dblParaG[i][k] = f1.dblParaG[i][k] - f1.dblParaG[i][0];
                                     }
                                     f1.dblParaA[i][0] = f1.dblParaA[i][0] - f1.dblParaA[i][0];
                                     f1.dblParaG[i][0] = f1.dblParaG[i][0] - f1.dblParaG[i][0];
