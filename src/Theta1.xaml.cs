@@ -805,8 +805,8 @@ namespace EasyEstimation
 					if (MethodBox.Text == "Population")
 					{
 						intSubNumJ = new int[intAllItemNum];
-						double dblSE1;
-						double dblVariane;
+						double dblMean;
+						double dblVariance;
 						for (int i = 0; i < intSubNum; i++)
 						{
 							for (int j = 0; j < intAllItemNum; j++)
@@ -852,17 +852,17 @@ namespace EasyEstimation
 							E_step();
 							M_step();
 						}
-						dblSE1 = 0.0;
-						dblVariane = 0;
+						dblMean = 0.0;
+						dblVariance = 0;
 						for (int k = 0; k < intNQuadNum; k++)
 						{
-							dblSE1 += dblNPreDist[k] * dblNPreDistP[k];
-							dblVariane += dblNPreDist[k] * dblNPreDist[k] * dblNPreDistP[k];
+							dblMean += dblNPreDist[k] * dblNPreDistP[k];
+							dblVariance += dblNPreDist[k] * dblNPreDist[k] * dblNPreDistP[k];
 						}
-						dblVariane -= (dblSE1 * dblSE1);
-						dblVariane = Math.Sqrt(dblVariane);
-						dblPOPmean = dblSE1;
-						dblPOPsd = dblVariane;
+						dblVariance -= (dblMean * dblMean);
+						dblVariance = Math.Sqrt(dblVariance);
+						dblPOPmean = dblMean;
+						dblPOPsd = dblVariance;
 					}
 					else
 					{
