@@ -38,7 +38,7 @@ namespace EasyEstimation
             this.Close();
         }
 
-        //「設問の特徴」ウィンドウ読み込み時
+        //「Thetaの方向」ウィンドウ読み込み時
         void DirecTheta_Loaded(object sender, RoutedEventArgs e)
         {
             //2010/09/22
@@ -80,49 +80,49 @@ namespace EasyEstimation
                 //いったんグラフをクリアする
                 GraphCanvas.Children.Clear();
 
-                Line a = new Line();
-                a.X1 = 50;
-                a.Y1 = 360;
-                a.X2 = 570;
-                a.Y2 = 360;
-                a.Stroke = Brushes.Black;
-                GraphCanvas.Children.Add(a);
+                Line line = new Line();
+                line.X1 = 50;
+                line.Y1 = 360;
+                line.X2 = 570;
+                line.Y2 = 360;
+                line.Stroke = Brushes.Black;
+                GraphCanvas.Children.Add(line);
 
-                a = new Line();
-                a.X1 = 50;
-                a.Y1 = 360;
-                a.X2 = 50;
-                a.Y2 = 10;
-                a.Stroke = Brushes.Black;
-                GraphCanvas.Children.Add(a);
+                line = new Line();
+                line.X1 = 50;
+                line.Y1 = 360;
+                line.X2 = 50;
+                line.Y2 = 10;
+                line.Stroke = Brushes.Black;
+                GraphCanvas.Children.Add(line);
 
                 /*2010/09/22 D=1.0のときに横軸50%が見にくかったのを修正*/
-                a = new Line();
-                a.StrokeDashArray = new DoubleCollection() { 2, 2 };//破線
-                a.Stroke = Brushes.Black;
-                a.X1 = 50;
-                a.Y1 = 185;
-                a.X2 = 550;
-                a.Y2 = 185;
-                GraphCanvas.Children.Add(a);
+                line = new Line();
+                line.StrokeDashArray = new DoubleCollection() { 2, 2 };//破線
+                line.Stroke = Brushes.Black;
+                line.X1 = 50;
+                line.Y1 = 185;
+                line.X2 = 550;
+                line.Y2 = 185;
+                GraphCanvas.Children.Add(line);
 
                 //縦軸のメモリ
                 TextBlock tb = new TextBlock();
                 for (int i = 0; i < 5; i++)
                 {
-                    a = new Line();
-                    a.X1 = 50;
-                    a.Y1 = i * 70 + 10;
-                    a.X2 = 55;
-                    a.Y2 = i * 70 + 10;
-                    a.Stroke = Brushes.Black;
-                    GraphCanvas.Children.Add(a);
+                    line = new Line();
+                    line.X1 = 50;
+                    line.Y1 = i * 70 + 10;
+                    line.X2 = 55;
+                    line.Y2 = i * 70 + 10;
+                    line.Stroke = Brushes.Black;
+                    GraphCanvas.Children.Add(line);
 
-                    string MaMemo = "";
-                    MaMemo = Convert.ToString((i + 1) * 20) + "%";
+                    string strtmp = "";
+                    strtmp = Convert.ToString((i + 1) * 20) + "%";
 
                     tb = new TextBlock();
-                    tb.Text = MaMemo;
+                    tb.Text = strtmp;
                     tb.FontSize = 16;
                     tb.FontFamily = new FontFamily("Segoe UI");
                     Canvas.SetTop(tb, i * -70 + 282);
@@ -135,19 +135,19 @@ namespace EasyEstimation
                 intDif = Convert.ToInt32(this.ThetaEBox.Text) - Convert.ToInt32(this.ThetaSBox.Text);
                 for (int i = 0; i < intDif + 1; i++)
                 {
-                    a = new Line();
-                    a.X1 = (Convert.ToSingle(i * (500 / intDif)) + 60);
-                    a.Y1 = 360;
-                    a.X2 = (Convert.ToSingle(i * (500 / intDif)) + 60);
-                    a.Y2 = 355;
-                    a.Stroke = Brushes.Black;
-                    GraphCanvas.Children.Add(a);
+                    line = new Line();
+                    line.X1 = (Convert.ToSingle(i * (500 / intDif)) + 60);
+                    line.Y1 = 360;
+                    line.X2 = (Convert.ToSingle(i * (500 / intDif)) + 60);
+                    line.Y2 = 355;
+                    line.Stroke = Brushes.Black;
+                    GraphCanvas.Children.Add(line);
 
-                    string MaMemo = "";
-                    MaMemo = Convert.ToString(Convert.ToInt32(this.ThetaSBox.Text) + i);
+                    string strtmp = "";
+                    strtmp = Convert.ToString(Convert.ToInt32(this.ThetaSBox.Text) + i);
 
                     tb = new TextBlock();
-                    tb.Text = MaMemo;
+                    tb.Text = strtmp;
                     tb.FontSize = 16;
                     tb.FontFamily = new FontFamily("Segoe UI");
                     Canvas.SetLeft(tb, (Convert.ToSingle(i * (500 / intDif)) + 53));
@@ -158,10 +158,10 @@ namespace EasyEstimation
                 //category部分のグラフ描画
                 for (int i = 0; i < f1.dblParaG[NowItemNum].Length; i++)
                 {
-                    a = new Line();
-                    a.Stroke = Brushes.Blue;
-                    Polyline Polyline = new Polyline();
-                    Polyline.Stroke = Brushes.Blue;
+                    line = new Line();
+                    line.Stroke = Brushes.Blue;
+                    Polyline polyline = new Polyline();
+                    polyline.Stroke = Brushes.Blue;
                     string strCategory = "Category" + (i + 1).ToString();
 
                     tb = new TextBlock();
@@ -173,72 +173,72 @@ namespace EasyEstimation
                     {
                         case (0):
                             {
-                                a.Stroke = Brushes.Blue;
-                                Polyline.Stroke = Brushes.Blue;
+                                line.Stroke = Brushes.Blue;
+                                polyline.Stroke = Brushes.Blue;
                                 tb.Foreground = new SolidColorBrush(Colors.Blue);
                                 break;
                             }
                         case (1):
                             {
-                                a.Stroke = Brushes.Green;
-                                Polyline.Stroke = Brushes.Green;
+                                line.Stroke = Brushes.Green;
+                                polyline.Stroke = Brushes.Green;
                                 tb.Foreground = new SolidColorBrush(Colors.Green);
                                 break;
                             }
                         case (2):
                             {
-                                a.Stroke = Brushes.Gold;
-                                Polyline.Stroke = Brushes.Gold;
+                                line.Stroke = Brushes.Gold;
+                                polyline.Stroke = Brushes.Gold;
                                 tb.Foreground = new SolidColorBrush(Colors.Gold);
                                 break;
                             }
                         case (3):
                             {
-                                a.Stroke = Brushes.HotPink;
-                                Polyline.Stroke = Brushes.HotPink;
+                                line.Stroke = Brushes.HotPink;
+                                polyline.Stroke = Brushes.HotPink;
                                 tb.Foreground = new SolidColorBrush(Colors.HotPink);
                                 break;
                             }
                         case (4):
                             {
-                                a.Stroke = Brushes.Red;
-                                Polyline.Stroke = Brushes.Red;
+                                line.Stroke = Brushes.Red;
+                                polyline.Stroke = Brushes.Red;
                                 tb.Foreground = new SolidColorBrush(Colors.Red);
                                 break;
                             }
                         case (5):
                             {
-                                a.Stroke = Brushes.Blue;
-                                a.StrokeDashArray = new DoubleCollection() { 2, 2 };
-                                Polyline.Stroke = Brushes.Blue;
-                                Polyline.StrokeDashArray = new DoubleCollection() { 2, 2 };
+                                line.Stroke = Brushes.Blue;
+                                line.StrokeDashArray = new DoubleCollection() { 2, 2 };
+                                polyline.Stroke = Brushes.Blue;
+                                polyline.StrokeDashArray = new DoubleCollection() { 2, 2 };
                                 tb.Foreground = new SolidColorBrush(Colors.Blue);
                                 break;
                             }
                         case (6):
                             {
-                                a.Stroke = Brushes.Green;
-                                a.StrokeDashArray = new DoubleCollection() { 2, 2 };
-                                Polyline.Stroke = Brushes.Green;
-                                Polyline.StrokeDashArray = new DoubleCollection() { 2, 2 };
+                                line.Stroke = Brushes.Green;
+                                line.StrokeDashArray = new DoubleCollection() { 2, 2 };
+                                polyline.Stroke = Brushes.Green;
+                                polyline.StrokeDashArray = new DoubleCollection() { 2, 2 };
                                 tb.Foreground = new SolidColorBrush(Colors.Green);
                                 break;
                             }
                         case (7):
                             {
-                                a.Stroke = Brushes.Gold;
-                                a.StrokeDashArray = new DoubleCollection() { 2, 2 };
-                                Polyline.Stroke = Brushes.Gold;
-                                Polyline.StrokeDashArray = new DoubleCollection() { 2, 2 };
+                                line.Stroke = Brushes.Gold;
+                                line.StrokeDashArray = new DoubleCollection() { 2, 2 };
+                                polyline.Stroke = Brushes.Gold;
+                                polyline.StrokeDashArray = new DoubleCollection() { 2, 2 };
                                 tb.Foreground = new SolidColorBrush(Colors.Gold);
                                 break;
                             }
                         case (8):
                             {
-                                a.Stroke = Brushes.HotPink;
-                                a.StrokeDashArray = new DoubleCollection() { 2, 2 };
-                                Polyline.Stroke = Brushes.HotPink;
-                                Polyline.StrokeDashArray = new DoubleCollection() { 2, 2 };
+                                line.Stroke = Brushes.HotPink;
+                                line.StrokeDashArray = new DoubleCollection() { 2, 2 };
+                                polyline.Stroke = Brushes.HotPink;
+                                polyline.StrokeDashArray = new DoubleCollection() { 2, 2 };
                                 tb.Foreground = new SolidColorBrush(Colors.HotPink);
                                 break;
                             }
@@ -248,14 +248,14 @@ namespace EasyEstimation
                     Canvas.SetTop(tb, Convert.ToSingle(20 + 20 * i));
                     GraphCanvas.Children.Add(tb);
 
-                    a.X1 = 472;
-                    a.Y1 = (28 + 20 * i);
-                    a.X2 = 492;
-                    a.Y2 = (28 + 20 * i);
-                    GraphCanvas.Children.Add(a);
+                    line.X1 = 472;
+                    line.Y1 = (28 + 20 * i);
+                    line.X2 = 492;
+                    line.Y2 = (28 + 20 * i);
+                    GraphCanvas.Children.Add(line);
 
                     //最初の点
-                    Polyline.Points.Add(new Point(60, Convert.ToSingle(360 - dblP_jcNRM(Convert.ToDouble(ThetaSBox.Text), NowItemNum, i) * 350)));
+                    polyline.Points.Add(new Point(60, Convert.ToSingle(360 - dblP_jcNRM(Convert.ToDouble(ThetaSBox.Text), NowItemNum, i) * 350)));
 
                     //最初の点以外
                     for (double j = Convert.ToDouble(this.ThetaSBox.Text); j < Convert.ToDouble(this.ThetaEBox.Text) + 0.1; j = j + 0.1)
@@ -264,11 +264,11 @@ namespace EasyEstimation
                         dblY1 = dblP_jcNRM(j, NowItemNum, i);
                         if (j > Convert.ToDouble(this.ThetaSBox.Text))
                         {
-                            Polyline.Points.Add(new Point(Convert.ToSingle(j - Convert.ToDouble(this.ThetaSBox.Text)) * (500 / intDif) + 60, Convert.ToSingle(360 - dblY1 * 350)));
+                            polyline.Points.Add(new Point(Convert.ToSingle(j - Convert.ToDouble(this.ThetaSBox.Text)) * (500 / intDif) + 60, Convert.ToSingle(360 - dblY1 * 350)));
                         }
                     }
 
-                    GraphCanvas.Children.Add(Polyline);
+                    GraphCanvas.Children.Add(polyline);
 
                 }
 
