@@ -514,28 +514,25 @@ namespace EasyEstimation
                     dblParaCSE = new double[intAllItemNum];
                     for (int item = 0; item < intAllItemNum; item++)
                     {
-                        for (int group = 0; group < intGroupNum; group++)
+                        int categoryCount = intRawFreqgjc.Max(freq => freq[item].Length);
+                        if (categoryCount == 1)
                         {
-                            int categoryCount = intRawFreqgjc.Max(freq => freq[item].Length);
-                            if (categoryCount == 1)
+                            if (strModel == "NRM")
                             {
-                                if (strModel == "NRM")
-                                {
-                                    AllocateItemPara(item, 2, 2);
-                                }
-                                else
-                                {
-                                    AllocateItemPara(item, 1, 1);
-                                }
-                            }
-                            else if (strModel == "NRM")
-                            {
-                                AllocateItemPara(item, categoryCount, categoryCount);
+                                AllocateItemPara(item, 2, 2);
                             }
                             else
                             {
-                                AllocateItemPara(item, categoryCount - 1, categoryCount - 1);
+                                AllocateItemPara(item, 1, 1);
                             }
+                        }
+                        else if (strModel == "NRM")
+                        {
+                            AllocateItemPara(item, categoryCount, categoryCount);
+                        }
+                        else
+                        {
+                            AllocateItemPara(item, categoryCount - 1, categoryCount - 1);
                         }
                     }
                     Para2 itemWindow = new Para2();
@@ -556,28 +553,25 @@ namespace EasyEstimation
                     {
                         if (!booFix[item])
                         {
-                            for (int group = 0; group < intGroupNum; group++)
+                            int categoryCount = intRawFreqgjc.Max(freq => freq[item].Length);
+                            if (categoryCount == 1)
                             {
-                                int categoryCount = intRawFreqgjc.Max(freq => freq[item].Length);
-                                if (categoryCount == 1)
+                                if (strModel == "NRM")
                                 {
-                                    if (strModel == "NRM")
-                                    {
-                                        AllocateItemPara(item, 2, 2);
-                                    }
-                                    else
-                                    {
-                                        AllocateItemPara(item, 1, 1);
-                                    }
-                                }
-                                else if (strModel == "NRM")
-                                {
-                                    AllocateItemPara(item, categoryCount, categoryCount);
+                                    AllocateItemPara(item, 2, 2);
                                 }
                                 else
                                 {
-                                    AllocateItemPara(item, 1, categoryCount - 1);
+                                    AllocateItemPara(item, 1, 1);
                                 }
+                            }
+                            else if (strModel == "NRM")
+                            {
+                                AllocateItemPara(item, categoryCount, categoryCount);
+                            }
+                            else
+                            {
+                                AllocateItemPara(item, 1, categoryCount - 1);
                             }
                         }
                     }
