@@ -196,14 +196,14 @@ namespace EasyEstimation
         private void dataGrid_SelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
         {
             WarntextBlock.Visibility = Visibility.Hidden;
-            if (dataGrid.Items.IndexOf(dataGrid.SelectedItem) < 0)
+            int index = dataGrid.Items.IndexOf(dataGrid.SelectedItem);
+            if (index < 0)
             {
                 return;
             }
-            DataStatusBox.Text = f1.strItemID[dataGrid.Items.IndexOf(dataGrid.SelectedItem)] + "\r\n\r\n";
+            DataStatusBox.Text = f1.strItemID[index] + "\r\n\r\n";
             DataStatusBox.Text += " RawData   Obs.     Pct.\r\n";
 
-            int index = dataGrid.Items.IndexOf(dataGrid.SelectedItem);
             for (int i = 0; i < f1.intRawFreqgjc[0][index].Length; i++)//元データの点数だけLoop
             {
                 if (f1.intCheck01Start == 0)

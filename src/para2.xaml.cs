@@ -320,7 +320,7 @@ namespace EasyEstimation
             }
 
             //選択項目表示
-            this.DataStatusBox.Text = f1.strItemID[dataGrid.Items.IndexOf(dataGrid.SelectedItem)] + "\r\n\r\n";
+            this.DataStatusBox.Text = f1.strItemID[selectedRowIndex] + "\r\n\r\n";
             this.DataStatusBox.Text += " RawData   Obs.     Pct.\r\n";
             for (int i = 0; i < f1.intGroupNum; i++)
             {
