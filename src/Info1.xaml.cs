@@ -167,6 +167,8 @@ namespace EasyEstimation
                         else
                         {
                             MessageBox.Show(this, "Please use parameter file from\r\n \"Ver. 1.4.0\" or \"later\"");
+                            CalcOK = false;
+                            return;
                         }
 
                         while ((PFline = PFR.ReadLine()) != null)

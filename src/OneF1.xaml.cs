@@ -503,6 +503,11 @@ namespace EasyEstimation
                 DoEvents();
                 calc();
                 DoEvents();
+                if (!CalcOK)
+                {
+                    textBlock9.Text = "";
+                    return;
+                }
                 StatusBox.Text += "\r\n";
                 StatusBox.Text += "\r\n[Write Result]";
                 StatusBox.SelectionStart = StatusBox.Text.Length;
@@ -784,6 +789,7 @@ namespace EasyEstimation
             {
                 if (intLang == 0) MessageBox.Show(this, "Failure !");
                 else MessageBox.Show(this, "計算失敗");
+                CalcOK = false;
             }
         }
         #endregion

@@ -861,7 +861,12 @@ namespace EasyEstimation
                 StatusBox.ScrollToEnd();
                 StatusBox.Text += "\r\n";
                 DoEvents();
-                ReadPreDist();
+                if (!ReadPreDist())
+                {
+                    StartButton.Visibility = Visibility.Visible;
+                    textBlock9.Visibility = Visibility.Hidden;
+                    return;
+                }
                 strLog += "\r\nNumber of quadrature points = " + intQuadNum.ToString();
                 strLog += "\r\n";
                 strLog += "\r\n";
@@ -994,7 +999,7 @@ namespace EasyEstimation
             }
         }
 
-        public void ReadPreDist()
+        public bool ReadPreDist()
         {
             string priorFile = PreDistBox.Text;
             if (intLang == 0)
@@ -1061,18 +1066,19 @@ namespace EasyEstimation
                 {
                     StatusBox.Text += "\r\n";
                     StatusBox.Text += "Number of quadrature points = " + intQuadNum.ToString() + "\r\n";
-                    return;
+                    return true;
                 }
                 StatusBox.Text += "\r\n";
                 StatusBox.Text += "分割数は\u3000" + intQuadNum.ToString() + "でした．\r\n";
-                return;
+                return true;
             }
             if (intLang == 0)
             {
                 MessageBox.Show(this, "No prior distribution file !");
-                return;
+                return false;
             }
             MessageBox.Show(this, "事前分布ファイルが見つかりません！");
+            return false;
         }
 
         public void SetItemPara()
@@ -1173,7 +1179,7 @@ namespace EasyEstimation
                             itemSD[item] = Math.Sqrt(itemSD[item]);
                             for (int category = 0; category < dblParaG[item].Length + 1; category++)
                             {
-                                if (ItemResNum_jc[item][category] == 0)
+                                if (ItemResNum_jc[item][category] == 0 && intUseItem[item] != 0)
                                 {
                                     intUseItem[item] = 0;
                                     intUseItemNum--;

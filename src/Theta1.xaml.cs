@@ -392,7 +392,7 @@ namespace EasyEstimation
 			StatusBox.Text += "\r\n\r\n[Read Parameter File]";
 			ReadParaFile();
 			StatusBox.Text += "\r\n\r\nComplieted Reading Parameter File";
-			StatusBox.Text = "[Read Data File]";
+			StatusBox.Text += "\r\n\r\n[Read Data File]";
 			ReadData();
 			StatusBox.Text += "\r\n\r\nComplieted Reading Data File";
 			StatusBox.ScrollToEnd();
@@ -419,6 +419,7 @@ namespace EasyEstimation
 		{
 			intSubNum = 0;
 			int readLine = 0;
+			StreamReader sr = null;
 			try
 			{
 				string DataFile = DataFileBox.Text;
@@ -433,7 +434,7 @@ namespace EasyEstimation
 				DoEvents();
 				if (File.Exists(DataFile))
 				{
-					StreamReader sr = new StreamReader(DataFile, Encoding.GetEncoding("Shift-JIS"));
+					sr = new StreamReader(DataFile, Encoding.GetEncoding("Shift-JIS"));
 					string line = "";
 					while ((line = sr.ReadLine()) != null)
 					{
@@ -534,9 +535,17 @@ namespace EasyEstimation
 				}
 				CalcOK = false;
 			}
+			finally
+			{
+				if (sr != null)
+				{
+					sr.Close();
+				}
+			}
 		}
 		public void ReadParaFile()
 		{
+			StreamReader sr = null;
 			try
 			{
 				String ParaFile = ParaBox.Text;
@@ -551,7 +560,7 @@ namespace EasyEstimation
 				StatusBox.ScrollToEnd();
 				if (File.Exists(ParaFile))
 				{
-					StreamReader sr = new StreamReader(ParaFile, Encoding.GetEncoding("Shift-JIS"));
+					sr = new StreamReader(ParaFile, Encoding.GetEncoding("Shift-JIS"));
 					intAllItemNum = 0;
 					string Line = sr.ReadLine();
 					if (Line == "D = 1.702")
@@ -566,6 +575,8 @@ namespace EasyEstimation
 					{
 
 						MessageBox.Show(this, "Please use parameter file from\r\n \"Ver. 2.0.0\" or \"later\"");
+						CalcOK = false;
+						return;
 					}
 					while ((Line = sr.ReadLine()) != null)
 					{
@@ -685,6 +696,13 @@ namespace EasyEstimation
 				}
 				CalcOK = false;
 			}
+			finally
+			{
+				if (sr != null)
+				{
+					sr.Close();
+				}
+			}
 		}
 		void StartButton_Click(object sender, RoutedEventArgs e)
 		{
@@ -772,6 +790,10 @@ namespace EasyEstimation
 					if (MethodBox.Text == "EAP" || MethodBox.Text == "Plausible Value")
 					{
 						ReadPreDist();
+						if (!CalcOK)
+						{
+							return;
+						}
 					}
 					if (MethodBox.Text == "Plausible Value")
 					{
@@ -1573,36 +1595,37 @@ namespace EasyEstimation
 				sr.Close();
 				dblPreDist = new double[intQuadNum];
 				dblPreDistP = new double[intQuadNum];
-				sr = new StreamReader(PreDistFile, Encoding.GetEncoding("Shift-JIS"));
-				for (int i = 0; i < intQuadNum; i++)
+				using (sr = new StreamReader(PreDistFile, Encoding.GetEncoding("Shift-JIS")))
 				{
-					Line = sr.ReadLine();
-					if (Line == null)break;
-					int j = 0;
-					string Tempst = "";
-					for (int k = 1; k < 3; k++)
+					for (int i = 0; i < intQuadNum; i++)
 					{
-						Tempst = "";
-						while (j != Line.Length && (Line.Substring(j, 1) != ","))
+						Line = sr.ReadLine();
+						if (Line == null)break;
+						int j = 0;
+						string Tempst = "";
+						for (int k = 1; k < 3; k++)
 						{
-							Tempst += Line.Substring(j, 1);
+							Tempst = "";
+							while (j != Line.Length && (Line.Substring(j, 1) != ","))
+							{
+								Tempst += Line.Substring(j, 1);
+								j++;
+							}
 							j++;
-						}
-						j++;
-						switch (k)
-						{
-							case 1:
-								dblPreDist[i] = Convert.ToDouble(Tempst);
-								break;
-							case 2:
-								dblPreDistP[i] = Convert.ToDouble(Tempst);
-								break;
-							default:
-								break;
+							switch (k)
+							{
+								case 1:
+									dblPreDist[i] = Convert.ToDouble(Tempst);
+									break;
+								case 2:
+									dblPreDistP[i] = Convert.ToDouble(Tempst);
+									break;
+								default:
+									break;
+							}
 						}
 					}
 				}
-				sr.Close();
 				if (intLang == 0)
 				{
 					StatusBox.Text += "Number of quadrature points = " + intQuadNum.ToString() + "\r\n";
@@ -1623,6 +1646,7 @@ namespace EasyEstimation
 				{
 					MessageBox.Show(this, "事前分布ファイルが見つかりません！");
 				}
+				CalcOK = false;
 			}
 		}
 		public double dbl3P(double theta, double a, double b, double c)

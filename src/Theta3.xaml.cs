@@ -53,7 +53,7 @@ namespace EasyEstimation
 
         private void SetButton_Click(object sender, RoutedEventArgs e)
         {
-            if (MinThetaBox.Text == "")
+            if (MinThetaBox.Text == "" || MinThetaBox.Text == "-")
             {
                 f1.MinTheta = -10;
             }
@@ -62,7 +62,7 @@ namespace EasyEstimation
                 f1.MinTheta = Convert.ToDouble(MinThetaBox.Text);
             }
 
-            if (MaxThetaBox.Text == "")
+            if (MaxThetaBox.Text == "" || MaxThetaBox.Text == "-")
             {
                 f1.MaxTheta = 10;
             }
